@@ -1,0 +1,13 @@
+using System.Runtime.InteropServices;
+
+namespace calravia.BravaZa.internationalization
+{
+    /// <summary>
+    /// Hidden from COM, unlike IBravaZa.
+    /// </summary>
+    [ComVisible(false)]
+    public interface LocalizedObj
+    {
+        void Localize();
+    }
+}
