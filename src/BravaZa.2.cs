@@ -2,12 +2,10 @@ using System;
 using System.Runtime.InteropServices;
 using System.Windows.Forms;
 
-using Logger;
 using calravia.BravaZa.parameters;
 using calravia.BravaZa.internationalization;
 using calravia.BravaZa.steps;
 using calravia.BravaZa.utility;
-using calravia.CalraviaEsuHelper.Protocol;
 
 namespace calravia.BravaZa
 {

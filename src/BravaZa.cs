@@ -8,11 +8,8 @@ using System.Windows.Forms;
 using NSerial = System.IO.Ports;
 using calravia.common.Exceptions;
 using calravia.common.utils;
-using calravia.BtESUProtocol.v2.data;
 using calravia.BravaZa.utility;
 using calravia.BravaZa.parameters;
-using calravia.BravaZa.protocol;
-using calravia.BravaZa.grids;
 
 namespace calravia.BravaZa
 {
@@ -872,7 +869,7 @@ namespace calravia.BravaZa
             WizardParameter.Language = language;
             // The Undefined operation lets the user choose the operation in the dialog. Any other
             // value fixes it in advance.
-            WizardParameter.RunMode = (operation == OperationType.Undefined ? WizardParameter.RunningMode._autoSelect : WizardParameter.RunningMode._predefined);
+            WizardParameter.RunMode = (operation == OperationType.Undefined ? WizardParameter.RunningMode.opNotInited : WizardParameter.RunningMode.opInited);
             //Load dictionary
             GenericUtility.InitApplication(WizardParameter.Language);
             //further managed frwCustomFilenameChanged
@@ -980,7 +977,7 @@ namespace calravia.BravaZa
             //Load dictionary
             GenericUtility.InitApplication(WizardParameter.Language);
 
-            WizardParameter.RunMode = (operation == OperationType.Undefined ? WizardParameter.RunningMode._autoSelect : WizardParameter.RunningMode._predefined);
+            WizardParameter.RunMode = (operation == OperationType.Undefined ? WizardParameter.RunningMode.opNotInited : WizardParameter.RunningMode.opInited);
             //further managed frwCustomFilenameChanged
             _bravaZaForm = new FormBravaZa(caption, operation, defaultAllowedProtocols, language, appWorkingFolder, projectTmpFolder, projectTmpFrwFolder,
                 managedFirmwareVersion, confPwd, zipFrwPassword, deviceID, deviceCodeEthOpen, deviceCodeUSB, restoreCfgFiles, ftp_user_uploadCfg, ftp_pwd_uploadCfg,

@@ -5,7 +5,6 @@ using System.Runtime.InteropServices;
 using calravia.BravaZa.parameters;
 using calravia.common.utils;
 using calravia.BtESUProtocol;
-using calravia.common.utils.ConfigReader;
 
 namespace calravia.BravaZa
 {

@@ -449,9 +449,9 @@ namespace calravia.BravaZa.parameters
                 doc.SelectSingleNode("bravaza/deviceInfo/status").InnerText = deviceInfo.Status;
                 doc.SelectSingleNode("bravaza/deviceInfo/picver").InnerText = deviceInfo.PicVersion;
             }
-            // mDevInfo must hold at least one element; only the first device's rx list goes into
-            // the output. A null FileListRx leaves fileManagement empty.
-            List<BTFileInfo> list = mDevInfo[0].FileListRx;
+            // Only the first device's rx list goes into the output. No device, as after a job-file
+            // error, or a null FileListRx leaves fileManagement empty.
+            List<BTFileInfo> list = mDevInfo.Count > 0 ? mDevInfo[0].FileListRx : null;
             if (list != null)
             {
                 string str = "<fileList>{0}</fileList>";

@@ -13,7 +13,11 @@ namespace calravia.BravaZa.parameters
         DeviceInfo = 0,
         UploadConf = 1, //inviare la cfg sul device
         DownloadConfiguration = 2, //scarica la configurazione
+        localUpdate = 4,
+        remoteUpdate = 5,
         FirmwareUpdate = 7,
+        UploadConf_RS485 = 8,
+        UploadConf_TFTP = 10,
         ExtraInfo = 11
     }
 

@@ -305,7 +305,7 @@ namespace calravia.BravaZa.parameters
                 if (OperationStatusChangedEvent != null)
                 {
                     OperationStatusChangedEvent(this._isRunning == true ?
-                        OperationStatus.Running : OperationStatus.Finished);
+                        OperationStatus.running : OperationStatus.notRunning);
                 }
             }
         }

@@ -1,6 +1,5 @@
 using calravia.BtESUProtocol;
 using Microsoft.Win32;
-using calravia.common.utils.ConfigReader;
 using calravia.common.utils;
 
 namespace calravia.BravaZa.service

@@ -4,7 +4,6 @@ using System.Windows.Forms;
 using calravia.BravaZa.steps;
 using calravia.BravaZa.parameters;
 using System.Collections;
-using calravia.BravaZa.progress;
 
 namespace calravia.BravaZa.service
 {

@@ -2,12 +2,9 @@ using System;
 using System.Drawing;
 using System.Windows.Forms;
 
-using calravia.BravaZa.exceptions;
 using calravia.BravaZa.internationalization;
 using calravia.BravaZa.parameters;
-using calravia.BravaZa.plugins;
 using calravia.BravaZa.service;
-using calravia.BravaZa.template;
 using calravia.BravaZa.utility;
 using System.Runtime.InteropServices;
 

@@ -89,6 +89,17 @@ namespace calravia.BravaZa.steps
             {
                 parameters.WizardParameter.OperType = parameters.OperationType.DeviceInfo;
             }
+            else
+            {
+                // Extra and Config + Extra are downloads that send every extra; the conf goes with
+                // the second only.
+                parameters.WizardParameter.OperType = parameters.OperationType.DownloadConfiguration;
+                foreach (MultiDeviceInfo device in parameters.WizardParameter.MultiDeviceFileList)
+                {
+                    if (device.XtrFilesRules != null) device.XtrFilesRules.ForEach(r => r.ForceSend());
+                    device.AddRuleTx(0, rdDownConfExtra.Checked ? parameters.ExtraFileRule.TxActionVal.sendAndReceive : parameters.ExtraFileRule.TxActionVal.noAction, false);
+                }
+            }
             #endregion
 
             return true;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Xml;
 using calravia.common.utils;
-using Logger;
 
 
 namespace calravia.BravaZa.utility
@@ -474,10 +473,12 @@ namespace calravia.BravaZa.utility
                                         // false.
                                         wr.WriteAttributeString("conf", r.ConfDependent ? "1" : "0");
                                         // Each dependency is written as a nested extra element
-                                        // inside the rule's own extra element.
+                                        // with a dir attribute inside the rule's own extra element.
                                         foreach (int iDep in r.GetAllDependecies())
                                         {
-                                            wr.WriteElementString("extra", iDep.ToString());
+                                            wr.WriteStartElement("extra");
+                                            wr.WriteAttributeString("dir", iDep.ToString());
+                                            wr.WriteEndElement();
                                         }
                                         wr.WriteEndElement();
                                     }
