@@ -18,6 +18,9 @@ namespace calravia.BravaZa.Tests
         /// <summary>Captions of the message boxes the last walk closed.</summary>
         public static readonly List<string> Messages = new List<string>();
 
+        /// <summary>What the transfer step showed when the last walk finished it.</summary>
+        public static string Status;
+
         public static string NewFolder()
         {
             string folder = Path.Combine(Path.GetTempPath(), "bravaza-" + Guid.NewGuid().ToString("N"));
@@ -44,8 +47,7 @@ namespace calravia.BravaZa.Tests
         }
 
         /// <summary>A job file for one device, its conf being conf.zip in tmp, the output out.xml there.</summary>
-        public static XMLHelper Job(OperationType operation, SupportedProtocol protocols, string tmp,
-            List<BTFileInfo> tx, List<BTFileInfo> rx, List<ExtraFileRule> rules)
+        public static XMLHelper Job(OperationType operation, SupportedProtocol protocols, string tmp, MultiDeviceInfo device = null)
         {
             XMLHelper job = new XMLHelper("caption", "en", tmp, tmp, "1.0", "", "", "", "conf.zip", tmp, 0, 0, 0, "001", null,
                 Path.Combine(tmp, "out.xml"));
@@ -53,8 +55,14 @@ namespace calravia.BravaZa.Tests
             job.DefaultAllowedProtocols = protocols;
             job.SetPasswords("cpwd", "fpwd", "", "", "", "", "", "", "", "", "", "");
             job.SetDevice("", "", "1", 1, 1, 1, 1);
-            job.AddMultiDeviceInfo(0, tx ?? new List<BTFileInfo>(), rx ?? new List<BTFileInfo>(), rules ?? new List<ExtraFileRule>(), "", "", "", "");
+            job.AddMultiDeviceInfo(device ?? new MultiDeviceInfo(0));
             return job;
+        }
+
+        /// <summary>A device whose job lists the files to send and the rules.</summary>
+        public static MultiDeviceInfo Tx(List<BTFileInfo> files, params ExtraFileRule[] rules)
+        {
+            return new MultiDeviceInfo(0, files, new List<BTFileInfo>(), rules.ToList(), "", "", "", "");
         }
 
         /// <summary>
@@ -67,6 +75,7 @@ namespace calravia.BravaZa.Tests
         {
             List<Step> shown = new List<Step>();
             Messages.Clear();
+            Status = null;
             DateTime deadline = DateTime.Now.AddSeconds(60);
             Timer timer = new Timer();
             timer.Interval = 50;
@@ -87,6 +96,7 @@ namespace calravia.BravaZa.Tests
                     return;
                 }
                 if (shown.Count == 0 || shown[shown.Count - 1] != step) shown.Add(step);
+                if (step == Step.DataTransfer) Status = Find<Label>(form, "labelStatus").Text;
                 if (atStep != null) atStep(form, step);
                 // Posted, so that a message box it opens runs outside this tick and the next ticks close it.
                 if (WizardParameter.CurrentStep == step) form.BeginInvoke((MethodInvoker)Find<Button>(form, "buttonNext").PerformClick);

@@ -20,7 +20,7 @@ namespace calravia.BravaZa.Tests
             File.WriteAllText(Path.Combine(tmp, "conf.zip"), "conf");
             Wizard.Device("fwver=1.0");
             XMLHelper job = Wizard.Job(OperationType.DownloadConfiguration, SupportedProtocol.Serial, tmp,
-                new List<BTFileInfo> { new BTFileInfo(tmp, "conf.zip", "", false) }, null, null);
+                Wizard.Tx(new List<BTFileInfo> { new BTFileInfo(tmp, "conf.zip", "", false) }));
             bool backFirst = true, backEnabledOnFirst = true;
 
             List<Step> shown = Wizard.Run(job, (form, step) =>
@@ -44,7 +44,7 @@ namespace calravia.BravaZa.Tests
         {
             string tmp = Wizard.NewFolder();
             Wizard.Device("fwver=2.5", "picver=7", "status=OK");
-            XMLHelper job = Wizard.Job(OperationType.Undefined, SupportedProtocol.USB, tmp, null, null, null);
+            XMLHelper job = Wizard.Job(OperationType.Undefined, SupportedProtocol.USB, tmp);
 
             List<Step> shown = Wizard.Run(job, (form, step) =>
             {
@@ -66,8 +66,8 @@ namespace calravia.BravaZa.Tests
             Wizard.Extra(tmp, "a.xtz", 3, "A");
             string device = Wizard.Device("fwver=1.0");
             XMLHelper job = Wizard.Job(OperationType.Undefined, SupportedProtocol.USB, tmp,
-                new List<BTFileInfo> { new BTFileInfo(tmp, "conf.zip", "", false), new BTFileInfo(tmp, "a.xtz", "", true) }, null,
-                new List<ExtraFileRule> { new ExtraFileRule(3, ExtraFileRule.TxActionVal.noAction, false) });
+                Wizard.Tx(new List<BTFileInfo> { new BTFileInfo(tmp, "conf.zip", "", false), new BTFileInfo(tmp, "a.xtz", "", true) },
+                    new ExtraFileRule(3, ExtraFileRule.TxActionVal.noAction, false)));
 
             List<Step> shown = Wizard.Run(job, (form, step) =>
             {
@@ -84,7 +84,7 @@ namespace calravia.BravaZa.Tests
         {
             string tmp = Wizard.NewFolder();
             Wizard.Device("fwver=1.0");
-            XMLHelper job = Wizard.Job(OperationType.DeviceInfo, SupportedProtocol.Ethernet, tmp, null, null, null);
+            XMLHelper job = Wizard.Job(OperationType.DeviceInfo, SupportedProtocol.Ethernet, tmp);
             int atEthernet = 0;
 
             List<Step> shown = Wizard.Run(job, (form, step) =>
