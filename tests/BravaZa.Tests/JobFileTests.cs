@@ -66,9 +66,17 @@ namespace calravia.BravaZa.Tests
                 new ExtraFileRule(0, ExtraFileRule.TxActionVal.sendAndReceive, false)
             };
             XMLHelper h = NewJob(OperationType.DownloadConfiguration, "missing.zip", rules);
-            string codeName, arg;
+            string job = Path.Combine(_dir, "job.xml"), codeName, arg;
+            h.GetXmlDocument().Save(job);
+            bool completed;
+            int code;
+            List<MultiDeviceInfo> devices;
 
-            Assert.Equal(9007, Run(h, h.GetXmlDocument(), out codeName, out arg));
+            ((IBravaZa)new BravaZa()).RunEmbedded("caption", job);
+
+            Assert.True(h.GetOperationResults(out completed, out code, out codeName, out arg, out devices));
+            Assert.False(completed);
+            Assert.Equal(9007, code);
             Assert.Equal("cfgFileNotValidFileNotFound", codeName);
             Assert.Equal(Path.Combine(_dir, "missing.zip"), arg);
         }

@@ -148,6 +148,26 @@ namespace calravia.BravaZa.Tests
         }
 
         [Fact]
+        public void ObsoleteEntrySendsTheRestoreAndTransferListsWholeAndReturnsWhatWasSent()
+        {
+            string device = Wizard.Device("fwver=1.0");
+            List<BTFileInfo> files = ConfAndExtras357();
+            List<BTFileInfo> transfer = files.Skip(1).ToList();
+            DeviceInfo info = null;
+            bool completed = false;
+
+#pragma warning disable 612
+            Wizard.Walk(() => BravaZa.RunEmbedded(null, "caption", OperationType.DownloadConfiguration, SupportedProtocol.USB, "en",
+                _tmp, ".", ".", "1.0", "", "", "1", "", "", null, files.Take(1).ToList(), "", "", "", "", "", "", "", "", "", "",
+                "conf.zip", _tmp, 0, 1, 1, 1, "001", 0, ref transfer, out info, out completed));
+#pragma warning restore 612
+
+            Assert.Equal(new[] { "0", "3", "5", "7" }, Directory.GetDirectories(device).Select(Path.GetFileName).OrderBy(d => d));
+            Assert.Equal(files, transfer);
+            Assert.Equal("1.0", info.FwVer);
+        }
+
+        [Fact]
         public void FirmwareUpdateChangesTheDeviceFirmwareVersion()
         {
             string servicePack = Path.Combine(_tmp, "sp.fwz");

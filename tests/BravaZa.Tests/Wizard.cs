@@ -73,6 +73,12 @@ namespace calravia.BravaZa.Tests
         /// </summary>
         public static List<Step> Run(XMLHelper job, Action<Form, Step> atStep = null)
         {
+            return Walk(() => new BravaZa().RunEmbedded("caption", job.GetXmlDocument()), atStep);
+        }
+
+        /// <summary>Walks the window that run shows, as Run does.</summary>
+        public static List<Step> Walk(Action run, Action<Form, Step> atStep = null)
+        {
             List<Step> shown = new List<Step>();
             Messages.Clear();
             Status = null;
@@ -104,7 +110,7 @@ namespace calravia.BravaZa.Tests
             timer.Start();
             try
             {
-                new BravaZa().RunEmbedded("caption", job.GetXmlDocument());
+                run();
             }
             finally
             {
