@@ -242,7 +242,7 @@ namespace calravia.BravaZa.steps
                 }
                 else
                 {
-                    if (held == null) result = protocol.GetExtrasInfo(out held);
+                    if (held == null && (result = protocol.GetExtrasInfo(out held)) != (int)ErrorCodes.NO_ERROR) return result;
                     BTFileInfo extra = held.Find(f => f.ExtraXmlInfo.Dir == file.ExtraXmlInfo.Dir);
                     if (extra == null) return (int)ErrorCodes.FILE_NOT_FOUND;
                     file.IsExtra = true;
