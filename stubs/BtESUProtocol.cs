@@ -127,7 +127,7 @@ namespace calravia.BtESUProtocol
         /// <summary>The device folder when there is one, named by its folder name.</summary>
         public string[] GetUSBDevices(string[] usbVidsPids)
         {
-            string dir = Environment.GetEnvironmentVariable("BTESU_DEVICE_DIR");
+            string dir = DeviceFolder;
             return Directory.Exists(dir) ? new string[] { Path.GetFileName(Path.GetFullPath(dir).TrimEnd('/', '\\')) } : new string[0];
         }
 
@@ -135,10 +135,15 @@ namespace calravia.BtESUProtocol
         public int OpenEthernet(string ipAddress, string openPassword) { return Open(); }
         public int OpenUSB(string device) { return Open(); }
 
+        /// <summary>The folder that plays the device, named by BTESU_DEVICE_DIR.</summary>
+        private static string DeviceFolder
+        {
+            get { return Environment.GetEnvironmentVariable("BTESU_DEVICE_DIR"); }
+        }
+
         private int Open()
         {
-            string dir = Environment.GetEnvironmentVariable("BTESU_DEVICE_DIR");
-            _device = Directory.Exists(dir) ? dir : null;
+            _device = Directory.Exists(DeviceFolder) ? DeviceFolder : null;
             return (int)(_device == null ? ErrorCodes.DEVICE_NOT_FOUND : ErrorCodes.NO_ERROR);
         }
 
