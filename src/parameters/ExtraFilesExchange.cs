@@ -4,6 +4,7 @@ using System.Xml;
 using calravia.common.Exceptions;
 using calravia.common.utils;
 using System.Runtime.InteropServices;
+using System.Security;
 using System.Windows.Forms;
 
 namespace calravia.BravaZa.parameters
@@ -484,22 +485,22 @@ namespace calravia.BravaZa.parameters
                     i++;
                     if (m.IsExtra == false)
                     {
-                        // The values are put into the XML text without escaping, so a name or
-                        // password containing < or & makes the InnerXml assignment below throw.
+                        // The values are escaped into the XML text, so a name or password
+                        // containing < or & reads back as it was.
                         items += string.Format(itemTemplate, i,
                           m.IsExtra == true ? "true" : "false",
-                          m.Folder, m.Name, m.Pwd);
+                          SecurityElement.Escape(m.Folder), SecurityElement.Escape(m.Name), SecurityElement.Escape(m.Pwd));
                     }
                     else
                     {
                         items += string.Format(itemTemplateExtra, i,
                           m.IsExtra == true ? "true" : "false",
-                          m.Folder, m.Name, m.Pwd,
-                          m.ExtraXmlInfo != null ? m.ExtraXmlInfo.Dir : "",
-                          m.ExtraXmlInfo != null ? m.ExtraXmlInfo.Id : "",
-                          m.ExtraXmlInfo != null ? m.ExtraXmlInfo.Ver_V : "",
-                          m.ExtraXmlInfo != null ? m.ExtraXmlInfo.Ver_R : "",
-                          m.ExtraXmlInfo != null ? m.ExtraXmlInfo.Ver_B : ""
+                          SecurityElement.Escape(m.Folder), SecurityElement.Escape(m.Name), SecurityElement.Escape(m.Pwd),
+                          m.ExtraXmlInfo != null ? SecurityElement.Escape(m.ExtraXmlInfo.Dir) : "",
+                          m.ExtraXmlInfo != null ? SecurityElement.Escape(m.ExtraXmlInfo.Id) : "",
+                          m.ExtraXmlInfo != null ? SecurityElement.Escape(m.ExtraXmlInfo.Ver_V) : "",
+                          m.ExtraXmlInfo != null ? SecurityElement.Escape(m.ExtraXmlInfo.Ver_R) : "",
+                          m.ExtraXmlInfo != null ? SecurityElement.Escape(m.ExtraXmlInfo.Ver_B) : ""
                           );
                     }
                 }

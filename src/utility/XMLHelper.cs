@@ -428,8 +428,9 @@ namespace calravia.BravaZa.utility
                                     wr.WriteStartElement("item");
                                     
                                     // The op attribute is the RxAction of the rule whose Dir
-                                    // matches this file's Dir.
-                                    int iVal = (int)mdi.XtrFilesRules.Find(r => r.Dir == Int32.Parse(inf.ExtraXmlInfo.Dir)).RxAction;
+                                    // matches this file's Dir, undefined when it has no rule.
+                                    parameters.ExtraFileRule rule = mdi.XtrFilesRules == null ? null : mdi.XtrFilesRules.Find(r => r.Dir == Int32.Parse(inf.ExtraXmlInfo.Dir));
+                                    int iVal = (int)(rule == null ? parameters.ExtraFileRule.RxActionVal.undefined : rule.RxAction);
                                     string str = iVal.ToString();
                                     wr.WriteAttributeString("op", str);
                                     wr.WriteAttributeString("id", inf.ExtraXmlInfo.Id);
@@ -562,7 +563,7 @@ namespace calravia.BravaZa.utility
 
         public void AddMultiDeviceInfo(Int32 id, List<BTFileInfo> fileListTx, List<BTFileInfo> fileListRx, List<parameters.ExtraFileRule> xtrFilesRules, string ipAddress, string openPassword, string uploadSubDirectory, string macAddress)
         {
-            _multiOperation.Add(new MultiDeviceInfo(id, fileListTx, fileListRx, xtrFilesRules, ipAddress, openPassword, uploadSubDirectory, macAddress));
+            AddMultiDeviceInfo(new MultiDeviceInfo(id, fileListTx, fileListRx, xtrFilesRules, ipAddress, openPassword, uploadSubDirectory, macAddress));
         }
 
 		/// <summary>

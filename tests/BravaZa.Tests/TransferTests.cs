@@ -75,12 +75,15 @@ namespace calravia.BravaZa.Tests
             string device = Wizard.Device("fwver=1.0");
             Directory.CreateDirectory(Path.Combine(device, "0"));
             System.IO.File.WriteAllText(Path.Combine(device, "0", "conf.zip"), "device conf");
-            Wizard.Extra(Path.Combine(device, "3"), "a.xtz", 3, "A");
+            Wizard.Extra(Path.Combine(device, "3"), "R&D.xtz", 3, "A");
             Wizard.Extra(Path.Combine(device, "5"), "b.xtz", 5, "B");
+            Wizard.Extra(Path.Combine(device, "7"), "c.xtz", 7, "C");
             MultiDeviceInfo rx = new MultiDeviceInfo(0);
             rx.SetCfgFileRxConf();
             rx.SetCfgFileRx(new BTFileInfo { ExtraXmlInfo = new ExtraXmlInfo { Dir = "3" } }, ExtraFileRule.RxActionVal.getFile, "3");
             rx.SetCfgFileRx(new BTFileInfo { ExtraXmlInfo = new ExtraXmlInfo { Dir = "5" } }, ExtraFileRule.RxActionVal.getInfo, "5");
+            // A file with no rule of its own is received whole.
+            rx.FileListRx.Add(new BTFileInfo { ExtraXmlInfo = new ExtraXmlInfo { Dir = "7" } });
             XMLHelper job = Wizard.Job(OperationType.UploadConf, SupportedProtocol.USB, _tmp, rx);
 
             Wizard.Run(job);
@@ -89,10 +92,11 @@ namespace calravia.BravaZa.Tests
             List<BTFileInfo> files = Results(job, out completed)[0].FileListRx;
             Assert.True(completed);
             Assert.Equal("device conf", System.IO.File.ReadAllText(Path.Combine(_tmp, "conf.zip")));
-            Assert.True(System.IO.File.Exists(Path.Combine(_tmp, "a.xtz")));
+            Assert.True(System.IO.File.Exists(Path.Combine(_tmp, "R&D.xtz")));
             Assert.False(System.IO.File.Exists(Path.Combine(_tmp, "b.xtz")));
-            Assert.Equal(new[] { "conf.zip", "a.xtz", "" }, files.Select(f => f.Name));
-            Assert.Equal(new[] { "A", "B" }, files.Skip(1).Select(f => f.ExtraXmlInfo.Id));
+            Assert.True(System.IO.File.Exists(Path.Combine(_tmp, "c.xtz")));
+            Assert.Equal(new[] { "conf.zip", "R&D.xtz", "", "c.xtz" }, files.Select(f => f.Name));
+            Assert.Equal(new[] { "A", "B", "C" }, files.Skip(1).Select(f => f.ExtraXmlInfo.Id));
         }
 
         [Fact]
