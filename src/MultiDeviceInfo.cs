@@ -222,6 +222,7 @@ namespace calravia.BravaZa
 					XmlNode xmlExtra = xd.SelectSingleNode(xpath);
 					f.ExtraXmlInfo = ExtraFileManager.GetExtraXmlInfo(xmlExtra);
 				}
+				if (f.ExtraXmlInfo == null) f.CreateExtraXMLFileInfo();
 				SetCfgFileTx(f,ExtraFileRule.TxActionVal.noAction,false,f.ExtraXmlInfo.Dir.ToString(),false);
 				_cfgRestoreFiles.Add(f);
 			}
@@ -274,6 +275,7 @@ namespace calravia.BravaZa
 
 		public bool IsConfDependent(int Dir)
 		{
+			if (_xtrFilesRules == null) return false;
 			ExtraFileRule e0 = _xtrFilesRules.Find(delegate (ExtraFileRule r) {return r.Dir == Dir;});
 			if (e0 == null) return false;
 			return e0.ConfDependent;
@@ -369,6 +371,7 @@ namespace calravia.BravaZa
 		/// </summary>
 		public void AddDependecyTx (int dirFather, int dirSon)
 		{
+			if (_xtrFilesRules == null) return;
 			foreach (ExtraFileRule rule in _xtrFilesRules)
 			{
 				if (rule.Dir == dirFather)

@@ -91,6 +91,9 @@ namespace calravia.BravaZa.Tests
 
             m.SetCfgRestoreFiles(_dir, "xpwd", "cpwd", true);
             Assert.Equal("Z", m.GetCfgRestoreFile("3").ExtraXmlInfo.Id);
+            // Without the index's info, each extra's info is read from the file itself.
+            m.SetCfgRestoreFiles(_dir, "xpwd", "cpwd", false);
+            Assert.Equal("A", m.GetCfgRestoreFile("3").ExtraXmlInfo.Id);
 
             WriteXtz("a.xtz", "3", "LONGER");
             m.SetCfgRestoreFiles(_dir, "xpwd", "cpwd", true);
