@@ -125,7 +125,7 @@ namespace calravia.BravaZa.steps
             // the name is typed without an extension.
             openFile.CheckFileExists = true;
             openFile.CheckPathExists = true;
-            openFile.DefaultExt = "*.fwz";
+            openFile.DefaultExt = "fwz";
             openFile.AddExtension = true;
             if (openFile.ShowDialog(this) == DialogResult.OK)
             {
@@ -136,7 +136,8 @@ namespace calravia.BravaZa.steps
         private void uiButtonSpInfo_Click(object sender, EventArgs e)
         {
             // The service-pack query runs off the UI thread. All control updates and message boxes
-            // go through the Invoke wrappers below.
+            // go through the Invoke wrappers below, and the path is read here, on the UI thread.
+            string spFile = editBoxFileFW.Text;
             ThreadStart go = delegate
             {
                 try
@@ -145,7 +146,7 @@ namespace calravia.BravaZa.steps
                     // block clears it on every path.
                     WizardParametersManager.GetInstance().SetRunning(true);
                     UpdateUI(false);
-                    ServicePackInfo spInfo = BtESUProtocolFactory.GetInstance().GetSPInfo(editBoxFileFW.Text, WizardParameter.FirmwareFilePwd, WizardParameter.NoCheck);
+                    ServicePackInfo spInfo = BtESUProtocolFactory.GetInstance().GetSPInfo(spFile, WizardParameter.FirmwareFilePwd, WizardParameter.NoCheck);
                     // A non-zero error code becomes a BTException, so the catch shows the
                     // localized text for that code.
                     if (spInfo.ErrorCode != BtESUProtocol.ErrorCodes.NO_ERROR)

@@ -155,6 +155,9 @@ namespace calravia.BravaZa.steps {
                     btESUProtocol.BeginFindAvailableSerialPorts();
                } catch (Exception ex) {
                     MessageBox.Show("Internal error: " + ex.Message, "error", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                    // No completion handler will run, so the flag and the cursor are reset here.
+                    parameters.WizardParametersManager.GetInstance().SetRunning(false);
+                    ChangeCursor(Cursors.Default);
                }
           }
 
@@ -301,6 +304,9 @@ namespace calravia.BravaZa.steps {
           /// Clean up any resources being used.
           /// </summary>
           protected override void Dispose(bool disposing) {
+               if (disposing) {
+                    UnassignEventHandlers();
+               }
                if (disposing && (components != null)) {
                     components.Dispose();
                }
