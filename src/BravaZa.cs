@@ -27,7 +27,7 @@ namespace calravia.BravaZa
         /// These fields are static, so every instance and every run shares one result code,
         /// argument and form. Each run resets them before it starts.
         /// </summary>
-        private static int _resultCode = 0;
+        private static int _resultCode = (int)BTESUWizErrorCodes.noError;
         private static string _arg = string.Empty;
 
         /// <summary>
@@ -126,7 +126,7 @@ namespace calravia.BravaZa
             bool _cancelledOperation = false;
             // The static result and argument are cleared here so a failure left over from an
             // earlier run on the same process is not reported again.
-            _resultCode = 0;
+            _resultCode = (int)BTESUWizErrorCodes.noError;
             _arg = string.Empty;
             List<BTFileInfo> _extraFileList = new List<BTFileInfo>();
             List<ExtraFileRule> _extraFileRuleList = new List<ExtraFileRule>();
@@ -241,11 +241,11 @@ namespace calravia.BravaZa
                     {
                         case (int)OperationType.remoteUpdate:      //5
                         case (int)OperationType.localUpdate:       //4
-                            sOperation = "2";
+                            sOperation = ((int)OperationType.DownloadConfiguration).ToString();
                             break;
                         case (int)OperationType.UploadConf_TFTP:     //10
                         case (int)OperationType.UploadConf_RS485:    //8
-                            sOperation = "7";
+                            sOperation = ((int)OperationType.FirmwareUpdate).ToString();
                             break;
                     }
                     // After folding, the code must be a defined OperationType value, or the field

@@ -109,10 +109,10 @@ namespace calravia.BravaZa
 			string cfgFile = null;
 			long filesSize = 0;
 
-			// Error 9008 means the folder is missing. Error 9007 below means there is no conf.zip.
+			// A missing folder is directoryNotFound, and no conf.zip below is cfgFileNotValidFileNotFound.
 			if (!Directory.Exists(path))
 			{
-				throw new BTException(9008,"");
+				throw new BTException((int)BravaZa.BTESUWizErrorCodes.directoryNotFound,"");
 			}
 
 			string [] dirFiles = Directory.GetFiles(path);
@@ -142,7 +142,7 @@ namespace calravia.BravaZa
 			}
 			if (cfgFile == null)
 			{
-				throw new BTException(9007,"");
+				throw new BTException((int)BravaZa.BTESUWizErrorCodes.cfgFileNotValidFileNotFound,"");
 			}
 
 
@@ -264,7 +264,7 @@ namespace calravia.BravaZa
 		{
 			if (f.IsExtra)
 			{
-				throw new BTException(9009, "extra id required");
+				throw new BTException((int)BravaZa.BTESUWizErrorCodes.argumentException, "extra id required");
 			}
 			SetCfgFileTx(f,sndRecv,false,"0",fileMustExist);
 		}
@@ -302,7 +302,7 @@ namespace calravia.BravaZa
 			{
 				if (fileOld == null)
 				{
-					throw new BTException(9007,"");
+					throw new BTException((int)BravaZa.BTESUWizErrorCodes.cfgFileNotValidFileNotFound,"");
 				}
 				else
 				{

@@ -165,7 +165,7 @@ namespace calravia.BravaZa.parameters
         {
             for (int i = 0; i < this._extraFilesRules.Count; i++)
             {
-                if (this._extraFilesRules[i].Dir == 0)
+                if (this._extraFilesRules[i].Dir == confFileDir)
                 {
                     // TxAction > 0 holds only for sendAndReceive and sendWithIDCheck. Both
                     // noAction (0) and undefined (-1) mean the file is not sent. Only the first
@@ -267,11 +267,11 @@ namespace calravia.BravaZa.parameters
                 case FileListType.tx:
                     // This search is not limited to the fileList of type tx: the first
                     // fileRelations under any fileList is used. A missing fileRelations stops the
-                    // load with error 9003.
+                    // load with cfgFileNotValidMissingData.
                     XmlNode relations = doc.SelectSingleNode("bravaza/fileManagement/fileList/fileRelations");
                     if (relations == null)
                     {
-                        throw new BTException(9003, "bravaza/fileManagement/fileList/fileRelations");
+                        throw new BTException((int)BravaZa.BTESUWizErrorCodes.cfgFileNotValidMissingData, "bravaza/fileManagement/fileList/fileRelations");
                     }
 
                     foreach (XmlNode i in relations.ChildNodes)
@@ -281,7 +281,7 @@ namespace calravia.BravaZa.parameters
                         //load each extra
                         if (i.Attributes["dir"] == null)
                         {
-                            throw new BTException(9003, "extra/dependentDir");
+                            throw new BTException((int)BravaZa.BTESUWizErrorCodes.cfgFileNotValidMissingData, "extra/dependentDir");
                         }
                         // Int32.Parse throws on a non-numeric or out-of-range value, and that
                         // exception is not wrapped in BTException.
@@ -289,7 +289,7 @@ namespace calravia.BravaZa.parameters
 
                         if (i.Attributes["sndrcv"] == null)
                         {
-                            throw new BTException(9003, "extra/sndrcv");
+                            throw new BTException((int)BravaZa.BTESUWizErrorCodes.cfgFileNotValidMissingData, "extra/sndrcv");
                         }
                         // The value is not checked against the enum, so sndrcv="5" becomes a
                         // TxActionVal with no name, and IsExtraToSend counts it as a send.
@@ -313,7 +313,7 @@ namespace calravia.BravaZa.parameters
                                 //load dependeciesList
                                 if (dep.Attributes["dir"] == null)
                                 {
-                                    throw new BTException(9003, "extra/dependentDir");
+                                    throw new BTException((int)BravaZa.BTESUWizErrorCodes.cfgFileNotValidMissingData, "extra/dependentDir");
                                 }
                                 int depDir = Int32.Parse(dep.Attributes["dir"].Value.ToString());
                                 extra.AddDependecy(depDir);
@@ -336,7 +336,7 @@ namespace calravia.BravaZa.parameters
 
                         if (i.SelectSingleNode("dir") == null)
                         {
-                            throw new BTException(9003, "extra/dir");
+                            throw new BTException((int)BravaZa.BTESUWizErrorCodes.cfgFileNotValidMissingData, "extra/dir");
                         }
                         int extraDir = Int32.Parse(i.SelectSingleNode("dir").InnerText);
 
@@ -347,7 +347,7 @@ namespace calravia.BravaZa.parameters
 
                         if (i.Attributes["op"] == null)
                         {
-                            throw new BTException(9003, "extra/op");
+                            throw new BTException((int)BravaZa.BTESUWizErrorCodes.cfgFileNotValidMissingData, "extra/op");
                         }
                         int requestedFile = Int32.Parse(i.Attributes["op"].Value);
                         ExtraFileRule extra = new ExtraFileRule(extraDir, (ExtraFileRule.RxActionVal)requestedFile);
@@ -397,7 +397,7 @@ namespace calravia.BravaZa.parameters
                             ExtraXmlInfo extraInfo = new ExtraXmlInfo();
                             if (i.SelectSingleNode("dir") == null)
                             {
-                                throw new BTException(9005, "fileManagement/fileList/item/dir");
+                                throw new BTException((int)BravaZa.BTESUWizErrorCodes.cfgFileNotValiNoFileSpecifiedRx, "fileManagement/fileList/item/dir");
                             }
                             extraInfo.Dir = i.SelectSingleNode("dir").InnerText;
                             f.ExtraXmlInfo = extraInfo;

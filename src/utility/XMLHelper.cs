@@ -625,14 +625,15 @@ namespace calravia.BravaZa.utility
 
         /// <summary>
         /// Returns false only when the result file does not exist. In that case the out values keep
-        /// their defaults: not completed, errorCode -1, empty strings and an empty device list.
+        /// their defaults: not completed, errorCode undefined (-1), empty strings and an empty device
+        /// list.
         /// </summary>
         public bool GetOperationResults(out bool operationCompleted, out int errorCode, 
 								out string errCodeToStr, out string arg, out List<MultiDeviceInfo> multiDevInfo)
         {
 			// Out parameters must be assigned on every path, including the early return below.
 			operationCompleted = false;
-			errorCode = -1;
+			errorCode = (int)BravaZa.BTESUWizErrorCodes.undefined;
 			errCodeToStr = string.Empty;
 			arg = string.Empty;
 			multiDevInfo = new List<MultiDeviceInfo>();
