@@ -121,7 +121,7 @@ namespace calravia.BravaZa
         {
             // The locals below are what get written to the output file. They keep these initial
             // values if parsing fails before the dialog runs.
-            string _outputFilename = string.Empty; ;
+            string _outputFilename = string.Empty;
             DeviceInfo _deviceInfo = null;
             bool _cancelledOperation = false;
             // The static result and argument are cleared here so a failure left over from an
@@ -132,7 +132,7 @@ namespace calravia.BravaZa
             List<ExtraFileRule> _extraFileRuleList = new List<ExtraFileRule>();
             //initialize variables to be used and initialized by xml data input
             string watershedVer = string.Empty;
-            string btesu2Ver = string.Empty; ;
+            string btesu2Ver = string.Empty;
             string requestUploadVer = string.Empty;
             int rebootMinDelay = 0;
             List<MultiDeviceInfo> multiDeviceFileList = new List<MultiDeviceInfo>();
@@ -386,7 +386,7 @@ namespace calravia.BravaZa
                     XmlNode _node = doc.SelectSingleNode("bravaza/usbVidsPids");
                     foreach (XmlNode node in _node.ChildNodes)
                     {
-                        listVidPid.Add(node.Attributes["value"].Value.ToString());
+                        listVidPid.Add(node.Attributes["value"].Value);
                     }
                     usbVidsPids = listVidPid.ToArray();
                 }
@@ -727,10 +727,9 @@ namespace calravia.BravaZa
                         rxList = _extraFileList;
                         break;
                 }
-                int result = 0;
-                // A single device entry is built with result 0 and empty strings. The dialog may
+                // A single device entry is built with id 0 and empty strings. The dialog may
                 // replace the whole list through the ref argument.
-                multiDeviceFileList.Add(new MultiDeviceInfo(result, txList, rxList, _extraFileRuleList, "", "", "", ""));
+                multiDeviceFileList.Add(new MultiDeviceInfo(0, txList, rxList, _extraFileRuleList, "", "", "", ""));
                 // This call blocks until the wizard dialog closes. Its out values and the updated
                 // list feed the output file written after the try block.
                 RunEmbedded(brand, _parentForm, formCaption, operation, defaultAllowedProtocols, language, projectTmpFolder, projectTmpFrwFolder, managedFirmwareVersion,
@@ -848,7 +847,6 @@ namespace calravia.BravaZa
             // throws to the caller.
             CancelledOperation = false;
             deviceInfo = null;
-            CancelledOperation = false;
             try
             {
                 // A failure here only affects how the controls look, so it is ignored.

@@ -90,10 +90,9 @@ namespace calravia.BravaZa
 		/// </summary>
 		public BTFileInfo GetCfgRestoreFile (string dir)
 		{
-			BTFileInfo r = _cfgRestoreFiles.Find
+			return _cfgRestoreFiles.Find
 				(delegate(BTFileInfo f)
 				{return f.ExtraXmlInfo.Dir == dir;});
-			return r;
 		}
 		/// <summary>
 		/// Both the Tx list and the restore list are cleared before any check, so a thrown error
@@ -119,7 +118,6 @@ namespace calravia.BravaZa
 			bool fileAccepted = false;
 			foreach (string dirFileName in dirFiles)
 			{
-				string tmpExt = Path.GetExtension(dirFileName).ToLower();
 				fileAccepted = false;
 				if (string.Equals(Path.GetExtension(dirFileName).ToLower(), ".xtz"))
 				{
@@ -178,8 +176,7 @@ namespace calravia.BravaZa
 			}
 
 			// file conf.zip
-			BTFileInfo f = null;
-			f = new BTFileInfo(path,Path.GetFileName(cfgFile), cfgFilePassword, false);
+			BTFileInfo f = new BTFileInfo(path,Path.GetFileName(cfgFile), cfgFilePassword, false);
 			f.ExtraXmlInfo = new ExtraXmlInfo();
 			f.IsExtra = false;
 			f.ExtraXmlInfo.Dir = "0";
@@ -285,12 +282,8 @@ namespace calravia.BravaZa
 		{
 			if (f.ExtraXmlInfo == null) f.CreateExtraXMLFileInfo();
 
-			List<BTFileInfo> fil = null;
-
-			fil = _fileListTx;
-
 			// replace eventually existant file with same dir id
-			BTFileInfo fileOld = fil.Find(
+			BTFileInfo fileOld = _fileListTx.Find(
 				delegate(BTFileInfo finfo1)
 				{return (!finfo1.IsExtra && !f.IsExtra) ||
 					(finfo1.IsExtra && finfo1.ExtraXmlInfo.Dir == f.ExtraXmlInfo.Dir);}

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Windows.Forms;
 using System.Runtime.InteropServices;
 using calravia.BravaZa.parameters;
-using calravia.common.utils;
 using calravia.BtESUProtocol;
 
 namespace calravia.BravaZa
@@ -29,14 +28,9 @@ namespace calravia.BravaZa
 
             bool isCancelled = false;
 
-            List<string> sconfFileList = new List<string>();
-            sconfFileList.Add("conf.xml");
-
-            List<BTFileInfo> configFilesList = new List<BTFileInfo>();
             List<MultiDeviceInfo> multiDeviceInfoList =
                 new List<MultiDeviceInfo>();
-            // This object is replaced by the out argument of RunEmbedded.
-            DeviceInfo deviceInfo = new DeviceInfo();
+            DeviceInfo deviceInfo;
             // Arguments are positional, so their order must match RunEmbedded's parameter list
             // exactly; multiDeviceInfoList is passed by ref and may be changed.
             BravaZa.RunEmbedded(
@@ -72,7 +66,7 @@ namespace calravia.BravaZa
                 "<FTP_UPDATE_RECOVERY_PASSWORD>",
                 "conf.zip",
 
-                ".\\log", (short)1, 12, 5000, 0, 1, 0,
+                ".\\log", 1, 12, 5000, 0, 1, 0,
                 "001",
                 0,
                 ref multiDeviceInfoList, null,

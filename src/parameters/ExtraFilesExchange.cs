@@ -315,7 +315,7 @@ namespace calravia.BravaZa.parameters
                                 {
                                     throw new BTException((int)BravaZa.BTESUWizErrorCodes.cfgFileNotValidMissingData, "extra/dependentDir");
                                 }
-                                int depDir = Int32.Parse(dep.Attributes["dir"].Value.ToString());
+                                int depDir = Int32.Parse(dep.Attributes["dir"].Value);
                                 extra.AddDependecy(depDir);
                             }
                         }

@@ -304,7 +304,7 @@ namespace calravia.BravaZa.parameters
                 // which calls IsRunning or SetRunning would deadlock.
                 if (OperationStatusChangedEvent != null)
                 {
-                    OperationStatusChangedEvent(this._isRunning == true ?
+                    OperationStatusChangedEvent(this._isRunning ?
                         OperationStatus.running : OperationStatus.notRunning);
                 }
             }

@@ -246,8 +246,7 @@ namespace calravia.BravaZa.service
                 case Step.Operation:
                     // Each transition below needs Validate to return true. On false, CurrentStep
                     // stays put and the early return keeps the step on screen.
-                    bool valOperation = ((IStep)CurrentStep).Validate();
-                    if (valOperation)
+                    if (CurrentIStep.Validate())
                     {
                         switch (WizardParameter.OperType)
                         {
@@ -265,8 +264,7 @@ namespace calravia.BravaZa.service
                     break;
 
                 case Step.Connection:
-                    bool validConnection = ((IStep)CurrentStep).Validate();
-                    if (validConnection)
+                    if (CurrentIStep.Validate())
                     {
                         switch (WizardParameter.ConnType)
                         {
@@ -287,8 +285,7 @@ namespace calravia.BravaZa.service
                 case Step.SerialPort:
                 case Step.Ethernet:
                 case Step.USBDevice:
-                    bool validProtocol = ((IStep)CurrentStep).Validate();
-                    if (validProtocol)
+                    if (CurrentIStep.Validate())
                     {
                         WizardParameter.CurrentStep = Step.DataTransfer;
                     }
@@ -296,16 +293,14 @@ namespace calravia.BravaZa.service
 
                 // Firmware selection and date and time both lead to Connection once valid.
                 case Step.ServicePackSelection:
-                    bool validDTransfer = ((IStep)CurrentStep).Validate();
-                    if (validDTransfer)
+                    if (CurrentIStep.Validate())
                     {
                         WizardParameter.CurrentStep = Step.Connection;
                     }
                     break;
 
                 case Step.DateTimer:
-                    bool validSrvPackSel = ((IStep)CurrentStep).Validate();
-                    if (validSrvPackSel)
+                    if (CurrentIStep.Validate())
                     {
                         WizardParameter.CurrentStep = Step.Connection;
                     }

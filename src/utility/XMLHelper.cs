@@ -430,9 +430,7 @@ namespace calravia.BravaZa.utility
                                     // The op attribute is the RxAction of the rule whose Dir
                                     // matches this file's Dir, undefined when it has no rule.
                                     parameters.ExtraFileRule rule = mdi.XtrFilesRules == null ? null : mdi.XtrFilesRules.Find(r => r.Dir == Int32.Parse(inf.ExtraXmlInfo.Dir));
-                                    int iVal = (int)(rule == null ? parameters.ExtraFileRule.RxActionVal.undefined : rule.RxAction);
-                                    string str = iVal.ToString();
-                                    wr.WriteAttributeString("op", str);
+                                    wr.WriteAttributeString("op", ((int)(rule == null ? parameters.ExtraFileRule.RxActionVal.undefined : rule.RxAction)).ToString());
                                     wr.WriteAttributeString("id", inf.ExtraXmlInfo.Id);
                                     wr.WriteElementString("dir", inf.ExtraXmlInfo.Dir);
                                     wr.WriteEndElement();
@@ -649,15 +647,13 @@ namespace calravia.BravaZa.utility
 
             // All four result nodes must be present, because each node's InnerText is read
             // directly. A missing node therefore raises an exception.
-            operationCompleted = xmldoc.SelectSingleNode("bravaza/result/operationCompleted").InnerText.ToLower() == "true" ? true : false;
+            operationCompleted = xmldoc.SelectSingleNode("bravaza/result/operationCompleted").InnerText.ToLower() == "true";
             errorCode = Int32.Parse(xmldoc.SelectSingleNode("bravaza/result/errorCode").InnerText);
             errCodeToStr = xmldoc.SelectSingleNode("bravaza/result/errorCodeToStr").InnerText;
             arg = xmldoc.SelectSingleNode("bravaza/result/arg").InnerText;
-			MultiDeviceInfo mdi = null;
-			Int32 idx = 0;
 			// Every returned file goes into a single entry with index 0, whatever number of
 			// devices was in the job.
-			mdi = new MultiDeviceInfo(idx);
+			MultiDeviceInfo mdi = new MultiDeviceInfo(0);
 			mdi.FileListRx = new List<BTFileInfo>();
 			multiDevInfo.Add(mdi);
 
@@ -667,7 +663,7 @@ namespace calravia.BravaZa.utility
             foreach (XmlNode nd in xmldoc.SelectNodes("bravaza/fileManagement/fileList/item"))
             {
                 fi = new BTFileInfo();
-                fi.IsExtra = nd.SelectSingleNode("isExtra").InnerText.ToLower() == "true" ? true : false;
+                fi.IsExtra = nd.SelectSingleNode("isExtra").InnerText.ToLower() == "true";
                 fi.Folder = nd.SelectSingleNode("folder").InnerText;
                 fi.Pwd = nd.SelectSingleNode("pwd").InnerText;
                 fi.Name = nd.SelectSingleNode("name").InnerText;
