@@ -5,7 +5,6 @@ using System.Linq;
 using System.Xml;
 using System.Runtime.InteropServices;
 using System.Windows.Forms;
-using NSerial = System.IO.Ports;
 using calravia.common.Exceptions;
 using calravia.common.utils;
 using calravia.BravaZa.utility;
@@ -123,7 +122,7 @@ namespace calravia.BravaZa
             // values if parsing fails before the dialog runs.
             string _outputFilename = string.Empty;
             DeviceInfo _deviceInfo = null;
-            bool _cancelledOperation = false;
+            bool _operationCompleted = false;
             // The static result and argument are cleared here so a failure left over from an
             // earlier run on the same process is not reported again.
             _resultCode = (int)BTESUWizErrorCodes.noError;
@@ -737,7 +736,7 @@ namespace calravia.BravaZa
                     ftp_pwd_uploadCfg, ftp_user_downloadCfg, ftp_pwd_downloadCfg, ftp_user_updateFw, ftp_pwd_updateFw, ftp_user_ConfRecovery, ftp_pwd_ConfRecovery,
                     ftp_user_UpdateRecovery, ftp_pwd_UpdateRecovery, zipConfFileName, logFolder, logLevel, usbSerialTransferResultTimeoutFactor, usbSerialDefaultReadTimeout,
                     usbSerialTxDelay, serialOpenPortRetry, serialOpenPortDelayOnRetry, fuso, noCheckMode, ref multiDeviceFileList, customChecks, rebootMinDelay, retryDelayOnReboot,
-                    out _deviceInfo, out _cancelledOperation);
+                    out _deviceInfo, out _operationCompleted);
                 #endregion decode extra information
             }
             catch (Exception ex)
@@ -753,7 +752,7 @@ namespace calravia.BravaZa
             }
 
             //prepare device info to be embedded in returning output xml data
-            XmlIOManager.OutputToXML(_outputFilename, _deviceInfo, multiDeviceFileList, _resultCode, _arg, _cancelledOperation);
+            XmlIOManager.OutputToXML(_outputFilename, _deviceInfo, multiDeviceFileList, _resultCode, _arg, _operationCompleted);
         }
 
         //-------------------------------------------------------------------------
@@ -841,11 +840,11 @@ namespace calravia.BravaZa
             string deviceCodeUSB, string[] usbVidsPids, string ftp_user_uploadCfg, string ftp_pwd_uploadCfg, string ftp_user_downloadCfg, string ftp_pwd_downloadCfg, string ftp_user_updateFw, string ftp_pwd_updateFw,
             string ftp_user_ConfRecovery, string ftp_pwd_ConfRecovery, string ftp_user_UpdateRecovery, string ftp_pwd_UpdateRecovery, string zipConfFileName, string logFolder, short logLevel, int usbSerialTransferResultTimeoutFactor,
             int usbSerialDefaultReadTimeout, int usbSerialTxDelay, int serialOpenPortRetry, int serialOpenPortDelayOnRetry, string fuso, int noCheckMode, ref List<MultiDeviceInfo> multiDeviceFileList, int[] customChecks,
-            int rebootMinDelay, int retryDelayOnReboot, out DeviceInfo deviceInfo, out bool CancelledOperation)
+            int rebootMinDelay, int retryDelayOnReboot, out DeviceInfo deviceInfo, out bool operationCompleted)
         {
             // The out parameters are given values first so they stay defined even if a later step
             // throws to the caller.
-            CancelledOperation = false;
+            operationCompleted = false;
             deviceInfo = null;
             try
             {
@@ -881,7 +880,7 @@ namespace calravia.BravaZa
             IntPtr handle = _bravaZaForm.Handle;
             // This call blocks until the dialog closes.
             _bravaZaForm.ShowDialog(parentForm);
-            CancelledOperation = FormBravaZa.OperationCompleted;
+            operationCompleted = FormBravaZa.OperationCompleted;
             // The results are read from WizardParameter after the dialog closes, and must be read
             // before Dispose clears that state.
             multiDeviceFileList = WizardParameter.MultiDeviceFileList;
@@ -944,7 +943,7 @@ namespace calravia.BravaZa
             string ftp_pwd_uploadCfg, string ftp_user_downloadCfg, string ftp_pwd_downloadCfg, string ftp_user_updateFw, string ftp_pwd_updateFw,
             string ftp_user_ConfRecovery, string ftp_pwd_ConfRecovery, string ftp_user_UpdateRecovery, string ftp_pwd_UpdateRecovery,
             string zipConfFileName, string logFolder, short logLevel, int usbSerialTransferResultTimeoutFactor, int usbSerialDefaultReadTimeout,
-            int usbSerialTxDelay, string fuso, int noCheckMode, ref List<BTFileInfo> extraFileList, out DeviceInfo deviceInfo, out bool CancelledOperation)
+            int usbSerialTxDelay, string fuso, int noCheckMode, ref List<BTFileInfo> extraFileList, out DeviceInfo deviceInfo, out bool operationCompleted)
         {
             // This overload forwards to the one below with no custom checks.
             RunEmbedded(parentForm, caption, operation, defaultAllowedProtocols, language, appWorkingFolder, projectTmpFolder,
@@ -953,7 +952,7 @@ namespace calravia.BravaZa
             ftp_pwd_uploadCfg, ftp_user_downloadCfg, ftp_pwd_downloadCfg, ftp_user_updateFw, ftp_pwd_updateFw,
             ftp_user_ConfRecovery, ftp_pwd_ConfRecovery, ftp_user_UpdateRecovery, ftp_pwd_UpdateRecovery,
             zipConfFileName, logFolder, logLevel, usbSerialTransferResultTimeoutFactor, usbSerialDefaultReadTimeout,
-            usbSerialTxDelay, fuso, noCheckMode, ref extraFileList, out deviceInfo, out CancelledOperation, null);
+            usbSerialTxDelay, fuso, noCheckMode, ref extraFileList, out deviceInfo, out operationCompleted, null);
         }
         [Obsolete]
         [ComVisible(false)]
@@ -963,9 +962,9 @@ namespace calravia.BravaZa
             string ftp_pwd_uploadCfg, string ftp_user_downloadCfg, string ftp_pwd_downloadCfg, string ftp_user_updateFw, string ftp_pwd_updateFw,
             string ftp_user_ConfRecovery, string ftp_pwd_ConfRecovery, string ftp_user_UpdateRecovery, string ftp_pwd_UpdateRecovery,
             string zipConfFileName, string logFolder, short logLevel, int usbSerialTransferResultTimeoutFactor, int usbSerialDefaultReadTimeout,
-            int usbSerialTxDelay, string fuso, int noCheckMode, ref List<BTFileInfo> extraFileList, out DeviceInfo deviceInfo, out bool CancelledOperation, int[] customChecks)
+            int usbSerialTxDelay, string fuso, int noCheckMode, ref List<BTFileInfo> extraFileList, out DeviceInfo deviceInfo, out bool operationCompleted, int[] customChecks)
         {
-            CancelledOperation = false;
+            operationCompleted = false;
             //set initial setup            
             WizardParameter.Reset();
             // The obsolete path uses the double-list file handling instead of rules. It sets
@@ -986,7 +985,7 @@ namespace calravia.BravaZa
             // overload.
             IntPtr handle = _bravaZaForm.Handle;
             _bravaZaForm.ShowDialog(parentForm);
-            CancelledOperation = FormBravaZa.OperationCompleted;
+            operationCompleted = FormBravaZa.OperationCompleted;
             // The caller's list is replaced with the files recorded during the transfer.
             extraFileList = WizardParameter.FilesTransferList;
             deviceInfo = WizardParameter.DevInfo;

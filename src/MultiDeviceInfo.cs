@@ -104,7 +104,7 @@ namespace calravia.BravaZa
 			ResetTxFileList();
 			_cfgRestoreFiles = new List<BTFileInfo>();
 			
-			List<string> xtaFiles = new List<string>();
+			List<string> xtzFiles = new List<string>();
 			string cfgFile = null;
 			long filesSize = 0;
 
@@ -121,7 +121,7 @@ namespace calravia.BravaZa
 				fileAccepted = false;
 				if (string.Equals(Path.GetExtension(dirFileName).ToLower(), ".xtz"))
 				{
-					xtaFiles.Add(dirFileName);
+					xtzFiles.Add(dirFileName);
 					fileAccepted = true;
 				}
 				else if (string.Equals(Path.GetFileName(dirFileName).ToLower(),"conf.zip"))
@@ -194,12 +194,12 @@ namespace calravia.BravaZa
 					tw.Formatting = Formatting.Indented;
 					tw.WriteStartElement("cfgRestoreInfo");
 					tw.WriteElementString("dirSize", filesSize.ToString());
-					foreach (string tmpXtaFileName in xtaFiles)
+					foreach (string tmpXtzFileName in xtzFiles)
 					{
-						f = new BTFileInfo(path,Path.GetFileName(tmpXtaFileName), extraFilePassword, true);
-						f.ExtraXmlInfo = ExtraFileManager.GetExtraXmlInfo(Path.GetTempPath(),extraFilePassword,tmpXtaFileName);
+						f = new BTFileInfo(path,Path.GetFileName(tmpXtzFileName), extraFilePassword, true);
+						f.ExtraXmlInfo = ExtraFileManager.GetExtraXmlInfo(Path.GetTempPath(),extraFilePassword,tmpXtzFileName);
 						tw.WriteStartElement("file");
-						tw.WriteAttributeString("name", Path.GetFileName(tmpXtaFileName));
+						tw.WriteAttributeString("name", Path.GetFileName(tmpXtzFileName));
 						tw.WriteRaw(f.ExtraXmlInfo.ToXml());
 						tw.WriteEndElement();
 					}
@@ -209,13 +209,13 @@ namespace calravia.BravaZa
 				
 			XmlDocument xd = new XmlDocument();
 			xd.Load(cfgRestoreUniversalInfoFileName);
-			foreach (string tmpXtaFileName in xtaFiles)
+			foreach (string tmpXtzFileName in xtzFiles)
 			{
-				f = new BTFileInfo(path,Path.GetFileName(tmpXtaFileName), extraFilePassword, true);
+				f = new BTFileInfo(path,Path.GetFileName(tmpXtzFileName), extraFilePassword, true);
 				if (getExtraXmlInfo)
 				{
 					// Each file's entry is looked up in the index by its file name.
-					string xpath = string.Format("//file[@name=\"{0}\"]",Path.GetFileName(tmpXtaFileName));
+					string xpath = string.Format("//file[@name=\"{0}\"]",Path.GetFileName(tmpXtzFileName));
 					XmlNode xmlExtra = xd.SelectSingleNode(xpath);
 					f.ExtraXmlInfo = ExtraFileManager.GetExtraXmlInfo(xmlExtra);
 				}

@@ -26,7 +26,7 @@ namespace calravia.BravaZa
             Application.EnableVisualStyles();
             Application.SetCompatibleTextRenderingDefault(false);
 
-            bool isCancelled = false;
+            bool operationCompleted = false;
 
             List<MultiDeviceInfo> multiDeviceInfoList =
                 new List<MultiDeviceInfo>();
@@ -73,7 +73,7 @@ namespace calravia.BravaZa
                 180000,
                 60000,
                 out deviceInfo,
-                out isCancelled);
+                out operationCompleted);
         }
     }
 }

@@ -20,7 +20,7 @@ namespace calravia.BravaZa.parameters
         public static bool AutomaticSerialPort = false;
         public static string StartPort = "";
         public static string EndPort = "";
-        public static string LastValidSerialPost = "";
+        public static string LastValidSerialPort = "";
         public static bool DowngradeVersEn = true;
         public static string USBDevice = "";
         public static string FirmwareFilePath = "";
@@ -229,7 +229,7 @@ namespace calravia.BravaZa.parameters
             WizardParameter.AutomaticSerialPort = false;
             WizardParameter.StartPort = "";
             WizardParameter.EndPort = "";
-            WizardParameter.LastValidSerialPost = "";
+            WizardParameter.LastValidSerialPort = "";
             WizardParameter.DowngradeVersEn = true;
             WizardParameter.USBDevice = "";
             WizardParameter.FirmwareFilePath = "";

@@ -98,7 +98,7 @@ namespace calravia.BravaZa.steps
             InitializeComponent();
             // Localize
             Localize();
-			// HOTFIX: Apply skin to Step Control
+			// Apply skin to Step Control
 			if (GenericUtility.ThemeParser != null)
 				GenericUtility.ThemeParser.ApplyTheme (this);
         }

@@ -188,10 +188,10 @@ namespace calravia.BravaZa.steps
                 }
             };
 
-            Thread main = new Thread(go);
+            Thread worker = new Thread(go);
             // New threads are foreground by default, so the process stays alive until this query
             // ends.
-            main.Start();
+            worker.Start();
         }
 
         private delegate void SafeUpdateUI(object arg);

@@ -31,10 +31,10 @@ namespace calravia.BravaZa.steps {
           }
 
           private void AssignEventHandlers() {
-               btESUProtocol.EndFindAvailableSerialPorts += BtProtocolObj_EndFindAvailableSerialPorts;
+               btESUProtocol.EndFindAvailableSerialPorts += btESUProtocol_EndFindAvailableSerialPorts;
           }
           private void UnassignEventHandlers() {
-               btESUProtocol.EndFindAvailableSerialPorts -= BtProtocolObj_EndFindAvailableSerialPorts;
+               btESUProtocol.EndFindAvailableSerialPorts -= btESUProtocol_EndFindAvailableSerialPorts;
           }
 
           public Step GetStepName() {
@@ -166,7 +166,7 @@ namespace calravia.BravaZa.steps {
           /// finally block runs on every return path, so the running flag and the cursor are always
           /// reset.
           /// </summary>
-          private void BtProtocolObj_EndFindAvailableSerialPorts(OpResult operationResult,int resultCode) {
+          private void btESUProtocol_EndFindAvailableSerialPorts(OpResult operationResult,int resultCode) {
                try {
                     // The port list is read before the result is checked. It is used only when the
                     // result is neither ERROR nor ABORTED.
@@ -218,13 +218,13 @@ namespace calravia.BravaZa.steps {
                msgEnabled = true;
           }
 
-          private delegate void SafeRetrieveSerialPortCallBack(string[] ports);
+          private delegate void SafePopulateListCallBack(string[] ports);
 
           private void PopulateList(string[] ports) {
                // Invoke is synchronous, so the list is filled before the caller's finally block
                // restores the cursor.
                if (uiComboBoxPort.InvokeRequired) {
-                    SafeRetrieveSerialPortCallBack sc = PopulateList;
+                    SafePopulateListCallBack sc = PopulateList;
                     Invoke(sc, new object[] { ports });
                } else {
                     for (int i = 0; i < ports.Length; i++) {

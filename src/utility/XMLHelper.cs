@@ -256,13 +256,13 @@ namespace calravia.BravaZa.utility
             _outputFilename = Path.Combine(Path.GetTempPath(), "out.xml");
         }
 
-        public XMLHelper(string formCaption, string language, string projectTmpFolder, string projectTmpFrwVersion, string managedFirmwareVersion, string watershedver, string btesu2Ver, string requestUploadVer, string zipConfFileName, string logFolder, short logLevel, Int32 rebootMinDelay, Int32 noCheckMode, string timeZone, string[] usbVidPids, string outputFilename)
+        public XMLHelper(string formCaption, string language, string projectTmpFolder, string projectTmpFrwFolder, string managedFirmwareVersion, string watershedver, string btesu2Ver, string requestUploadVer, string zipConfFileName, string logFolder, short logLevel, Int32 rebootMinDelay, Int32 noCheckMode, string timeZone, string[] usbVidPids, string outputFilename)
             : this()
         {
             _formCaption = formCaption;
             _language = language;
             _projectTmpFolder = projectTmpFolder;
-            _projectTmpFrwFolder = projectTmpFrwVersion;
+            _projectTmpFrwFolder = projectTmpFrwFolder;
             _managedFirmwareVersion = managedFirmwareVersion;
             _watershedVer = watershedver;
             _requestUploadVer = requestUploadVer;
@@ -285,12 +285,12 @@ namespace calravia.BravaZa.utility
         /// Constructor
         /// </summary>
         public XMLHelper(string formCaption, parameters.OperationType operation, parameters.SupportedProtocol defaultAllowedProtocols, string language,
-                         string projectTmpFolder, string projectTmpFrwVersion, string managedFirmwareVersion,
+                         string projectTmpFolder, string projectTmpFrwFolder, string managedFirmwareVersion,
                          string watershedver, string btesu2Ver, string requestUploadVer,
                          Passwords passwordGroup, string zipConfFileName, Device deviceObject,
                          string logFolder, short logLevel, Int32[] customChecks, Int32 rebootMinDelay, Int32 noCheckMode, 
                          string timeZone, List<MultiDeviceInfo> multiOperation, string[] usbVidPids, string outputFilename)
-            : this(formCaption, language, projectTmpFolder, projectTmpFrwVersion, managedFirmwareVersion, watershedver,
+            : this(formCaption, language, projectTmpFolder, projectTmpFrwFolder, managedFirmwareVersion, watershedver,
                     btesu2Ver, requestUploadVer, zipConfFileName, logFolder, logLevel, rebootMinDelay, noCheckMode, timeZone, usbVidPids, outputFilename)
         {
             // The chained constructor has already applied the shared arguments. This body also
@@ -301,7 +301,7 @@ namespace calravia.BravaZa.utility
             _defaultAllowedProtocols = defaultAllowedProtocols;
             _language = language;
             _projectTmpFolder = projectTmpFolder;
-            _projectTmpFrwFolder = projectTmpFrwVersion;
+            _projectTmpFrwFolder = projectTmpFrwFolder;
             _managedFirmwareVersion = managedFirmwareVersion;
             _watershedVer = watershedver;
             _requestUploadVer = requestUploadVer;
@@ -351,8 +351,8 @@ namespace calravia.BravaZa.utility
 		{
 			// No WriteStartDocument call, so the string has no XML declaration and starts at the
 			// bravaza root.
-			StringWriter winx = new StringWriter();
-			XmlTextWriter wr = new XmlTextWriter(winx);
+			StringWriter stringWriter = new StringWriter();
+			XmlTextWriter wr = new XmlTextWriter(stringWriter);
 			wr.WriteStartElement("bravaza");
 
 			wr.WriteElementString("version", XMLVERSION);		//version of xml
@@ -541,7 +541,7 @@ namespace calravia.BravaZa.utility
 			wr.Flush();
 			wr.Close();
 
-			return winx.ToString();
+			return stringWriter.ToString();
 		}
 		#endregion
 
