@@ -89,8 +89,7 @@ namespace calravia.BravaZa.service
                     (firmwareStep as IStep).SetFirst(true);
                     break;
                 default:
-                    if (calravia.BravaZa.parameters.WizardParameter.RunMode ==
-                        calravia.BravaZa.parameters.WizardParameter.RunningMode.opNotInited)
+                    if (WizardParameter.RunMode == WizardParameter.RunningMode.opNotInited)
                         (operationStep as IStep).SetFirst(true);
                     else
                         (communicationTypeStep as IStep).SetFirst(true);
@@ -129,14 +128,12 @@ namespace calravia.BravaZa.service
             {
                 case Step.DateTimer:
                     // Outside opNotInited, CurrentStep stays the same and Back does nothing.
-                    if (calravia.BravaZa.parameters.WizardParameter.RunMode ==
-                        calravia.BravaZa.parameters.WizardParameter.RunningMode.opNotInited)
+                    if (WizardParameter.RunMode == WizardParameter.RunningMode.opNotInited)
                         WizardParameter.CurrentStep = Step.Operation;
                     break;
 
                 case Step.ServicePackSelection:
-                    if (calravia.BravaZa.parameters.WizardParameter.RunMode ==
-                        calravia.BravaZa.parameters.WizardParameter.RunningMode.opNotInited)
+                    if (WizardParameter.RunMode == WizardParameter.RunningMode.opNotInited)
                         WizardParameter.CurrentStep = Step.Operation;
                     break;
 	            
@@ -154,8 +151,7 @@ namespace calravia.BravaZa.service
                             break;
                         
                         default:
-                            if (calravia.BravaZa.parameters.WizardParameter.RunMode ==
-                                calravia.BravaZa.parameters.WizardParameter.RunningMode.opNotInited)
+                            if (WizardParameter.RunMode == WizardParameter.RunningMode.opNotInited)
                                 WizardParameter.CurrentStep = Step.Operation;
                             break;
                     }
